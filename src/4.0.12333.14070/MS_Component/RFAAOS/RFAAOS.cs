@@ -64,34 +64,9 @@ namespace RFAAOS
 
             try
             {
-                Interop.FMANWiffFileControl wfc = new Interop.FMANWiffFileControl();
+                List<Interop.XYData> xicList = ReadXIC(wiffFile, exptNum);
 
-                Interop.FMANChromData oneSingleIonXIC = new Interop.FMANChromData();
-                oneSingleIonXIC.WiffFileName = wiffFile;
-                Interop.IFMANWiffFile mWFObj = wfc.GetWiffFileObject(wiffFile, 1);
-                MSMethodSvrLib.IExperiment mExpObj = (MSMethodSvrLib.IExperiment)mWFObj.GetExperimentObject(exptNum, 0, 0);
-                int numTransitions = mExpObj.MassRangesCount - 1;
-
-                log_msg("NUMBER OF TRANSITIONS = " + numTransitions);
-
-                List<Interop.XYData> xicList = new List<Interop.XYData>();
-                xicList.Clear();
-
-                for (short iTransitionIndex = 0; iTransitionIndex <= numTransitions; iTransitionIndex++)
-                {
-                    double scanTime = 0;
-                    int maxScanTime = mWFObj.GetActualNumberOfCycles(exptNum, 0);
-                    int retVal1 = 0;
-                    mWFObj.GetOneSingleIonXIC(exptNum, 0, 0, 0, maxScanTime, iTransitionIndex, scanTime, oneSingleIonXIC, out retVal1);
-
-                    Interop.XYData xydata = new Interop.XYData();
-                    oneSingleIonXIC.GetXYDataObject(ref xydata);
-                    xicList.Add(xydata);
-                }
-
-                oneSingleIonXIC = null;
-                mWFObj.CloseWiffFile();
-
+                log_msg("NUMBER OF TRANSITIONS = " + (xicList.Count - 1));
                 log_msg("Found " + xicList.Count + " transitions");
 
                 foreach (Interop.XYData x in xicList)
@@ -102,6 +77,36 @@ namespace RFAAOS
             catch
             {
             }
+        }
+
+        public static List<Interop.XYData> ReadXIC(string wiffFile, int exptNum)
+        {
+            Interop.FMANWiffFileControl wfc = new Interop.FMANWiffFileControl();
+
+            Interop.FMANChromData oneSingleIonXIC = new Interop.FMANChromData();
+            oneSingleIonXIC.WiffFileName = wiffFile;
+            Interop.IFMANWiffFile mWFObj = wfc.GetWiffFileObject(wiffFile, 1);
+            MSMethodSvrLib.IExperiment mExpObj = (MSMethodSvrLib.IExperiment)mWFObj.GetExperimentObject(exptNum, 0, 0);
+            int numTransitions = mExpObj.MassRangesCount - 1;
+
+            List<Interop.XYData> xicList = new List<Interop.XYData>();
+            xicList.Clear();
+
+            for (short iTransitionIndex = 0; iTransitionIndex <= numTransitions; iTransitionIndex++)
+            {
+                double scanTime = 0;
+                int maxScanTime = mWFObj.GetActualNumberOfCycles(exptNum, 0);
+                int retVal1 = 0;
+                mWFObj.GetOneSingleIonXIC(exptNum, 0, 0, 0, maxScanTime, iTransitionIndex, scanTime, oneSingleIonXIC, out retVal1);
+
+                Interop.XYData xydata = new Interop.XYData();
+                oneSingleIonXIC.GetXYDataObject(ref xydata);
+                xicList.Add(xydata);
+            }
+
+            oneSingleIonXIC = null;
+            mWFObj.CloseWiffFile();
+            return xicList;
         }
 
         public RemoteInterfaceFactory RFClient

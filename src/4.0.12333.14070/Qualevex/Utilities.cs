@@ -1,0 +1,6 @@
+namespace Qualevex.Utilities
+{
+    public class Timer
+    {
+    }
+}
