@@ -1,4 +1,4 @@
-// Stand-in for Analyst's data file libraries: a .wiff is a line of "time intensity" pairs per transition.
+// Stand-in for Analyst's data file libraries.
 using System.IO;
 using System.Linq;
 

@@ -55,14 +55,6 @@ namespace RFAAOS.Tests
         }
 
         [Fact]
-        public void ConnectRemServer_ForwardsLogs()
-        {
-            Connect();
-            _aao.set_sample("B", "S", "M");
-            Assert.Contains("RFAAOS:set_sample method is M", _log);
-        }
-
-        [Fact]
         public void ConnectMassSpec_GivesAnalystInfoTillDisconnect()
         {
             string name, version;
@@ -104,7 +96,8 @@ namespace RFAAOS.Tests
         {
             Connect();
             _aao.set_project("Test-07-07-09");
-            _aao.set_sample("B", "Sequence4", "M");
+            _aao.set_sample("B", "Sequence4", "W");
+            Assert.Contains("RFAAOS:set_sample method is W", _log);
             _aao.WriteXICData(_dir + "/x");
             Until(() => File.ReadAllText(_dir + "/x") == "0,1,10\n0,2,20\n1,1,5\n");
             _aao.set_sample("B", "Nope", "M");
@@ -116,7 +109,7 @@ namespace RFAAOS.Tests
         public void TestReadXIC_LogsCounts()
         {
             new RFAAOS().TestReadXIC(_dir);
-            Assert.Matches("(?s)TRANSITIONS = 1.*Found 2 .*Count = 2.*Count = 1", _out.ToString());
+            Assert.Matches("(?s)TRANSITIONS = 2.*Found 2 .*Count = 2.*Count = 1", _out.ToString());
         }
     }
 }

@@ -46,8 +46,14 @@ namespace RFAAOS
                 {
                     _errorMsgs[(int)op] = e.Message;
                     _sharedData.AcquisitionStatus = ACQSTATUS.ACQ_ERROR;
-                    if (_sharedData.ConnectedRemServer)
-                        _sharedData.RapidFire.log_msg("RFAAOS:" + op + " failed : " + e.Message, 0);
+                    try
+                    {
+                        if (_sharedData.ConnectedRemServer)
+                            _sharedData.RapidFire.log_msg("RFAAOS:" + op + " failed : " + e.Message, 0);
+                    }
+                    catch
+                    {
+                    }
                 }
             }
         }

@@ -66,7 +66,7 @@ namespace RFAAOS
             {
                 List<Interop.XYData> xicList = ReadXIC(wiffFile, exptNum);
 
-                log_msg("NUMBER OF TRANSITIONS = " + (xicList.Count - 1));
+                log_msg("NUMBER OF TRANSITIONS = " + xicList.Count);
                 log_msg("Found " + xicList.Count + " transitions");
 
                 foreach (Interop.XYData x in xicList)
@@ -74,8 +74,9 @@ namespace RFAAOS
                     log_msg("XYData x.Count = " + x.Count);
                 }
             }
-            catch
+            catch (Exception e)
             {
+                log_msg("TestReadXIC() failed : " + e.Message);
             }
         }
 
