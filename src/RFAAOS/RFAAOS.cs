@@ -88,12 +88,12 @@ namespace RFAAOS
             oneSingleIonXIC.WiffFileName = wiffFile;
             Interop.IFMANWiffFile mWFObj = wfc.GetWiffFileObject(wiffFile, 1);
             MSMethodSvrLib.IExperiment mExpObj = (MSMethodSvrLib.IExperiment)mWFObj.GetExperimentObject(exptNum, 0, 0);
-            int numTransitions = mExpObj.MassRangesCount - 1;
+            int lastTransition = mExpObj.MassRangesCount - 1;
 
             List<Interop.XYData> xicList = new List<Interop.XYData>();
             xicList.Clear();
 
-            for (short iTransitionIndex = 0; iTransitionIndex <= numTransitions; iTransitionIndex++)
+            for (short iTransitionIndex = 0; iTransitionIndex <= lastTransition; iTransitionIndex++)
             {
                 double scanTime = 0;
                 int maxScanTime = mWFObj.GetActualNumberOfCycles(exptNum, 0);
