@@ -91,14 +91,13 @@ namespace RFAAOS
             int lastTransition = mExpObj.MassRangesCount - 1;
 
             List<Interop.XYData> xicList = new List<Interop.XYData>();
-            xicList.Clear();
 
             for (short iTransitionIndex = 0; iTransitionIndex <= lastTransition; iTransitionIndex++)
             {
                 double scanTime = 0;
                 int maxScanTime = mWFObj.GetActualNumberOfCycles(exptNum, 0);
-                int retVal1 = 0;
-                mWFObj.GetOneSingleIonXIC(exptNum, 0, 0, 0, maxScanTime, iTransitionIndex, scanTime, oneSingleIonXIC, out retVal1);
+                int retVal = 0;
+                mWFObj.GetOneSingleIonXIC(exptNum, 0, 0, 0, maxScanTime, iTransitionIndex, scanTime, oneSingleIonXIC, out retVal);
 
                 Interop.XYData xydata = new Interop.XYData();
                 oneSingleIonXIC.GetXYDataObject(ref xydata);
